@@ -81,7 +81,7 @@ public class CarControl : MonoBehaviour
         // at scale 2 gives (0, -1, 0.4).
         this.GetComponent<Rigidbody>().centerOfMass = new Vector3(this.COM.localPosition.x * this.transform.localScale.x, this.COM.localPosition.y * this.transform.localScale.y, this.COM.localPosition.z * this.transform.localScale.z);
         this.defStiffness = this.Wheel_RL.sidewaysFriction.stiffness;
-        this.defStiffness2 = this.Wheel_RL.sidewaysFriction.stiffness;
+        this.defStiffness2 = this.Wheel_FL.sidewaysFriction.stiffness;
         // These defaults are captured once so the steering easing and brake release can return to
         // them.
         this.defMaxSpeed = this.maxSpeed;
@@ -435,4 +435,32 @@ public enum MyEnum
     Touch,
     Gyro,
     KeyBoard,
+}
+
+/// <summary>
+/// The arrow that points the way: at the next arch, then at the parking zone.
+/// </summary>
+[Serializable]
+public class ArrowControl : MonoBehaviour
+{
+    private Transform target;
+    private bool isLooking;
+
+    public virtual void changeTarget(Transform newTarget)
+    {
+        this.target = newTarget;
+    }
+
+    public virtual void StartLook()
+    {
+        this.isLooking = true;
+    }
+
+    public virtual void Update()
+    {
+        if (this.isLooking)
+        {
+            this.transform.LookAt(this.target);
+        }
+    }
 }

@@ -1,0 +1,21 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using Boo.Lang.Runtime;
+
+[System.Serializable]
+public class BoiteVitesse : MonoBehaviour
+{
+	private CarControl CarScript;
+	public virtual void StartBoite()
+	{
+		this.CarScript = (CarControl)GameObject.Find("Car").GetComponent(typeof(CarControl));
+	}
+	public virtual void Update()
+	{
+		if (this.CarScript != null)
+		{
+			((TextMesh)this.GetComponent(typeof(TextMesh))).text = RuntimeServices.op_Addition(string.Empty, this.CarScript.CurrentGear + 1);
+		}
+	}
+}
