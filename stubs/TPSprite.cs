@@ -10,11 +10,6 @@ public class TPSprite : MonoBehaviour
 public class TPSpriteAnimation
 {
     public int frame;
-    public bool isPlaying;
 
-    public void GoToAndStop(int frame)
-    {
-        this.frame = frame;
-        this.isPlaying = false;
-    }
+    public void GoToAndStop(int frame) => this.frame = frame;
 }

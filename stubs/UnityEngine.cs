@@ -16,8 +16,6 @@ namespace UnityEngine
     {
         public virtual string name { get; set; }
 
-        public override string ToString() => this.name;
-
         // Copies a GameObject with its children and components. References inside the copy that
         // point at the original's parts are pointed at the copy's own.
         public static Object Instantiate(Object original)
