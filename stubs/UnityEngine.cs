@@ -432,7 +432,7 @@ namespace UnityEngine
         public static void Add(string path, GameObject prefab)
         {
             prefabs[path] = prefab;
-            foreach (var part in Enumerable.Repeat(prefab.transform, 1).Concat(Below(prefab.transform)))
+            foreach (var part in Below(prefab.transform).Prepend(prefab.transform))
             {
                 part.gameObject.inScene = false;
                 GameObject.scene.Remove(part.gameObject);
