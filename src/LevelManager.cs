@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using Boo.Lang;
-using Boo.Lang.Runtime;
 using Holoville.HOTween;
 
 [System.Serializable]
@@ -53,13 +51,13 @@ public class LevelManager : MonoBehaviour
 		this.UiStuff();
 		if (this.DebugMode)
 		{
-			UnityEngine.Object.Instantiate(Resources.Load(RuntimeServices.op_Addition("Level_", this.cLevel), typeof(GameObject)));
+			UnityEngine.Object.Instantiate(Resources.Load("Level_" + this.cLevel, typeof(GameObject)));
 			this.TimeLeft = (this.TimeToFinish = this.cTime);
 		}
 		else
 		{
 			this.cLevel = GameManager.currentLevel;
-			UnityEngine.Object.Instantiate(Resources.Load(RuntimeServices.op_Addition("Level_", this.cLevel), typeof(GameObject)));
+			UnityEngine.Object.Instantiate(Resources.Load("Level_" + this.cLevel, typeof(GameObject)));
 			this.TimeLeft = (this.TimeToFinish = this.LevelTime[this.cLevel]);
 			this.isEasy = GameManager.isEasy;
 			if (!this.isEasy)
@@ -67,7 +65,7 @@ public class LevelManager : MonoBehaviour
 				GameObject.Find("GaugeEnergy").SetActive(false);
 			}
 			int tt = 0;
-			for (System.Int32 i = (int)0; i < this.LevelTime.Length; i++)
+			for (int i = 0; i < this.LevelTime.Length; i++)
 			{
 				tt += this.LevelTime[i];
 			}
@@ -78,7 +76,7 @@ public class LevelManager : MonoBehaviour
 		}
 		// Levels, cars and NPC choices are all indexed by cLevel, so index 0 of each array is
 		// never used outside debug mode.
-		this.Car = (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)Resources.Load(RuntimeServices.op_Addition("Car_", this.VoitureLevel[this.cLevel]), typeof(GameObject)));
+		this.Car = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Car_" + this.VoitureLevel[this.cLevel], typeof(GameObject)));
 		this.Car.transform.position = GameObject.Find("Pstart").transform.position;
 		this.Car.transform.rotation = GameObject.Find("Pstart").transform.rotation;
 		GameObject.Find("Pstart").SetActive(false);
@@ -89,13 +87,13 @@ public class LevelManager : MonoBehaviour
 		GameObject.Find("BoiteVitesse").SendMessage("StartBoite");
 		GameObject.Find("CarCamera").SendMessage("StartCam");
 		this.InitIA();
-		this.ZoneParking = (GameObject)UnityEngine.Object.Instantiate((UnityEngine.Object)Resources.Load("Parking", typeof(GameObject)));
+		this.ZoneParking = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Parking", typeof(GameObject)));
 		this.ZoneParking.BroadcastMessage("StartParking");
 		// The parking slot and its scale depend on the car's ParkingSize, which counts from 1, so
 		// parkingScale[0] belongs to size 1. The x and y values are swapped onto the z and x axes.
-		this.ZoneParking.transform.position = GameObject.Find(RuntimeServices.op_Addition("EndPos/place", this.CarScript.ParkingSize)).transform.position;
-		this.ZoneParking.transform.rotation = GameObject.Find(RuntimeServices.op_Addition("EndPos/place", this.CarScript.ParkingSize)).transform.rotation;
-		this.ZoneParking.transform.localScale = new Vector3(this.parkingScale[this.CarScript.ParkingSize - 1].y, (float)1, this.parkingScale[this.CarScript.ParkingSize - 1].x);
+		this.ZoneParking.transform.position = GameObject.Find("EndPos/place" + this.CarScript.ParkingSize).transform.position;
+		this.ZoneParking.transform.rotation = GameObject.Find("EndPos/place" + this.CarScript.ParkingSize).transform.rotation;
+		this.ZoneParking.transform.localScale = new Vector3(this.parkingScale[this.CarScript.ParkingSize - 1].y, 1, this.parkingScale[this.CarScript.ParkingSize - 1].x);
 		// EndPos and Pstart are switched off only after Find has read them, because Find does not
 		// return inactive objects.
 		GameObject.Find("EndPos").SetActive(false);
@@ -109,9 +107,9 @@ public class LevelManager : MonoBehaviour
 		{
 			GameManager.AdCache();
 		}
-		this.InvokeRepeating("Clock", (float)1, (float)1);
+		this.InvokeRepeating("Clock", 1, 1);
 		Debug.Log("Démarage level");
-		GameManager.LogPage(RuntimeServices.op_Addition("Level/", GameManager.currentLevel));
+		GameManager.LogPage("Level/" + GameManager.currentLevel);
 	}
 	public virtual void InitIA()
 	{
@@ -122,7 +120,7 @@ public class LevelManager : MonoBehaviour
 		int i = this.IaLevel[this.cLevel];
 		// Only one NPC is switched on: the one whose 1-based number equals IaLevel. Values outside
 		// 1 to 3 switch on nothing.
-		for (System.Int32 k = (int)1; k < 4; k++)
+		for (int k = 1; k < 4; k++)
 		{
 			if (k == i)
 			{
@@ -151,12 +149,12 @@ public class LevelManager : MonoBehaviour
 	}
 	public virtual void PauseGame()
 	{
-		Time.timeScale = (float)0;
+		Time.timeScale = 0;
 		this.PauseGUI.SetActive(true);
 	}
 	public virtual void UnPauseGame()
 	{
-		Time.timeScale = (float)1;
+		Time.timeScale = 1;
 		this.PauseGUI.SetActive(false);
 	}
 	public virtual void Clock()
@@ -172,7 +170,7 @@ public class LevelManager : MonoBehaviour
 		}
 		else
 		{
-			this.TimeText.text = RuntimeServices.op_Addition(string.Empty, this.formatTime(this.TimeLeft));
+			this.TimeText.text = this.formatTime(this.TimeLeft);
 		}
 	}
 	public virtual IEnumerator Win()
@@ -189,17 +187,16 @@ public class LevelManager : MonoBehaviour
 			this.ResultScreen.SetActive(true);
 			GameObject.Find("Car").SendMessage("StopCar");
 			TextMesh PlayerResult = (TextMesh)GameObject.Find("PlayerTime").GetComponent(typeof(TextMesh));
-			PlayerResult.text = RuntimeServices.op_Addition(RuntimeServices.op_Addition("Your Time : ", this.formatTime(this.TempsMis)), " Min");
+			PlayerResult.text = "Your Time : " + this.formatTime(this.TempsMis) + " Min";
 			float percent = this.percent(this.TimeLeft, this.TimeToFinish);
 			this.TweenToPos(this.ResultScreen.transform, this.ResultScreen.transform.position);
 			this.ControlScreen.SetActive(false);
 			yield return new WaitForSeconds(0.75f);
 			GameObject starsIndicator = GameObject.Find("StarsPlayer/TP Sprite");
-			TPSprite tp = null;
 			AudioSource StarSound = (AudioSource)GameObject.Find("StarSound").GetComponent(typeof(AudioSource));
-			tp = (TPSprite)starsIndicator.GetComponent(typeof(TPSprite));
+			TPSprite tp = (TPSprite)starsIndicator.GetComponent(typeof(TPSprite));
 			string SaveStars = "1";
-			Debug.Log(RuntimeServices.op_Addition("Mode ", this.isEasy));
+			Debug.Log("Mode " + this.isEasy);
 			if (this.isEasy)
 			{
 				// In easy mode any crash damage at all keeps the result at one star, whatever time
@@ -296,41 +293,35 @@ public class LevelManager : MonoBehaviour
 	}
 	public virtual float percent(int val, int refe)
 	{
-		Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Temp allouer ", refe), " Temps restant "), val));
-		// Integer division runs before the cast, so the result is always a whole percentage: 7 of
+		Debug.Log("Temp allouer " + refe + " Temps restant " + val);
+		// Integer division runs before the conversion to float, so the result is always a whole percentage: 7 of
 		// 40 seconds gives 700 / 40 = 17, not 17.5. A refe of zero throws DivideByZeroException.
-		float result = (float)(val * 100 / refe);
-		Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Soit ", result), " %"));
+		float result = val * 100 / refe;
+		Debug.Log("Soit " + result + " %");
 		return result;
 	}
-	public virtual void GameOver(System.Single impact)
+	public virtual void GameOver(float impact)
 	{
 		if (this.isEasy)
 		{
 			// Each unit of impact removes 4 energy. An impact of 30 drops energy from 100 to -20,
 			// and the float result is truncated toward zero.
-			this.CarEnergy = (int)((float)this.CarEnergy - (float)impact * 4);
-			Debug.Log(RuntimeServices.op_Addition("Car Energy", this.CarEnergy));
+			this.CarEnergy = (int)(this.CarEnergy - impact * 4);
+			Debug.Log("Car Energy" + this.CarEnergy);
 			float per = this.percent(this.CarEnergy, 100);
 			// At 1% or less, the gauge shows as empty so that a zero or negative energy never
 			// gives the bar a negative width.
 			if (per <= 1)
 			{
-				int y = 0;
-				Vector3 _7 = this.CarBarre.transform.localScale;
-				float _8;
-				_7.x = _8 = y;
-				Vector3 _9;
-				this.CarBarre.transform.localScale = _9 = _7;
+				Vector3 scale = this.CarBarre.transform.localScale;
+				scale.x = 0;
+				this.CarBarre.transform.localScale = scale;
 			}
 			else
 			{
-				float width = per / 100;
-				Vector3 _4 = this.CarBarre.transform.localScale;
-				float _5;
-				_4.x = _5 = width;
-				Vector3 _6;
-				this.CarBarre.transform.localScale = _6 = _4;
+				Vector3 scale = this.CarBarre.transform.localScale;
+				scale.x = per / 100;
+				this.CarBarre.transform.localScale = scale;
 			}
 			// The car can only be driven again once a scene change sets the static IsDriveable
 			// flag back to true.
@@ -379,7 +370,7 @@ public class LevelManager : MonoBehaviour
 	{
 		this.totalArches = GameObject.Find("SpotParcours").transform.childCount;
 		this.archeCont = GameObject.Find("SpotParcours").transform;
-		for (System.Int32 i = (int)0; i < this.archeCont.childCount; i++)
+		for (int i = 0; i < this.archeCont.childCount; i++)
 		{
 			// Arches go into the list in the order of their children under SpotParcours, and that
 			// order is the order they must be driven. Only the first starts active.
@@ -419,11 +410,9 @@ public class LevelManager : MonoBehaviour
 		// The object is dropped to y = -10 first and then eased back to dest, which is its own
 		// earlier position. Callers pass the current position, so the panel slides up into the
 		// place where it already was.
-		Vector3 _18 = ob.transform.position;
-		float _19;
-		_18.y = _19 = -10;
-		Vector3 _20;
-		ob.transform.position = _20 = _18;
+		Vector3 position = ob.transform.position;
+		position.y = -10;
+		ob.transform.position = position;
 		TweenParms parms = new TweenParms();
 		parms.Prop("position", dest);
 		parms.Ease(EaseType.EaseOutQuart);
