@@ -88,10 +88,9 @@ public class CarControl : MonoBehaviour
         this.defSteerAngle = this.SteerAngle;
         // Objects named Vcontroller, CarSound and CarCamera must exist when Start runs, or these
         // lookups throw.
-        this.Vcontrol = (Vcontroller)((GameObject)GameObject.Find("Vcontroller")).GetComponent(typeof(Vcontroller));
-        this.CarAudio = (AudioManager)((GameObject)GameObject.Find("CarSound")).GetComponent(typeof(AudioManager));
-        cameraController _cameraController = null;
-        _cameraController = (cameraController)((GameObject)GameObject.Find("CarCamera")).GetComponent(typeof(cameraController));
+        this.Vcontrol = (Vcontroller)GameObject.Find("Vcontroller").GetComponent(typeof(Vcontroller));
+        this.CarAudio = (AudioManager)GameObject.Find("CarSound").GetComponent(typeof(AudioManager));
+        cameraController _cameraController = (cameraController)GameObject.Find("CarCamera").GetComponent(typeof(cameraController));
         _cameraController.SetPos(this.CamDistance);
     }
 
@@ -340,55 +339,55 @@ public class CarControl : MonoBehaviour
     {
         RaycastHit Hit = default(RaycastHit);
         WheelHit CorrespondingGroundHit = default(WheelHit);
-        var localWheelPos = this.Wheel_FL.transform.TransformPoint(this.Wheel_FL.center);
+        var wheelCenter = this.Wheel_FL.transform.TransformPoint(this.Wheel_FL.center);
         // The ray reaches one suspension travel plus radius below the wheel centre. On a hit the
         // model sits one radius above the ground. With no hit it hangs at full suspension
         // extension.
-        if (Physics.Raycast(localWheelPos, -this.Wheel_FL.transform.up, out Hit, (this.Wheel_FL.suspensionDistance + this.Wheel_FL.radius)))
+        if (Physics.Raycast(wheelCenter, -this.Wheel_FL.transform.up, out Hit, (this.Wheel_FL.suspensionDistance + this.Wheel_FL.radius)))
         {
             this.FrontLeftWheelT.transform.position = Hit.point + (this.Wheel_FL.transform.up * this.Wheel_FL.radius);
         }
         else
         {
-            this.FrontLeftWheelT.transform.position = localWheelPos - (this.Wheel_FL.transform.up * this.Wheel_FL.suspensionDistance);
+            this.FrontLeftWheelT.transform.position = wheelCenter - (this.Wheel_FL.transform.up * this.Wheel_FL.suspensionDistance);
         }
         this.FrontLeftWheelT.transform.rotation = this.Wheel_FL.transform.rotation * Quaternion.Euler(this.RotationValueFL, this.Wheel_FL.steerAngle, 0);
         // rpm times 6 converts turns per minute to degrees per second, e.g. 100 rpm spins 600
         // degrees each second.
         this.RotationValueFL += ((this.Wheel_FL.rpm * 6) * Time.deltaTime);
         this.Wheel_FL.GetGroundHit(out CorrespondingGroundHit);
-        localWheelPos = this.Wheel_FR.transform.TransformPoint(this.Wheel_FR.center);
-        if (Physics.Raycast(localWheelPos, -this.Wheel_FR.transform.up, out Hit, (this.Wheel_FR.suspensionDistance + this.Wheel_FR.radius)))
+        wheelCenter = this.Wheel_FR.transform.TransformPoint(this.Wheel_FR.center);
+        if (Physics.Raycast(wheelCenter, -this.Wheel_FR.transform.up, out Hit, (this.Wheel_FR.suspensionDistance + this.Wheel_FR.radius)))
         {
             this.FrontRightWheelT.transform.position = Hit.point + (this.Wheel_FR.transform.up * this.Wheel_FR.radius);
         }
         else
         {
-            this.FrontRightWheelT.transform.position = localWheelPos - (this.Wheel_FR.transform.up * this.Wheel_FR.suspensionDistance);
+            this.FrontRightWheelT.transform.position = wheelCenter - (this.Wheel_FR.transform.up * this.Wheel_FR.suspensionDistance);
         }
         this.FrontRightWheelT.transform.rotation = this.Wheel_FR.transform.rotation * Quaternion.Euler(this.RotationValueFR, this.Wheel_FR.steerAngle, 0);
         this.RotationValueFR += ((this.Wheel_FR.rpm * 6) * Time.deltaTime);
         this.Wheel_FR.GetGroundHit(out CorrespondingGroundHit);
-        localWheelPos = this.Wheel_RL.transform.TransformPoint(this.Wheel_RL.center);
-        if (Physics.Raycast(localWheelPos, -this.Wheel_RL.transform.up, out Hit, (this.Wheel_RL.suspensionDistance + this.Wheel_RL.radius)))
+        wheelCenter = this.Wheel_RL.transform.TransformPoint(this.Wheel_RL.center);
+        if (Physics.Raycast(wheelCenter, -this.Wheel_RL.transform.up, out Hit, (this.Wheel_RL.suspensionDistance + this.Wheel_RL.radius)))
         {
             this.RearLeftWheelT.transform.position = Hit.point + (this.Wheel_RL.transform.up * this.Wheel_RL.radius);
         }
         else
         {
-            this.RearLeftWheelT.transform.position = localWheelPos - (this.Wheel_RL.transform.up * this.Wheel_RL.suspensionDistance);
+            this.RearLeftWheelT.transform.position = wheelCenter - (this.Wheel_RL.transform.up * this.Wheel_RL.suspensionDistance);
         }
         this.RearLeftWheelT.transform.rotation = this.Wheel_RL.transform.rotation * Quaternion.Euler(this.RotationValueRL, 0, 0);
         this.RotationValueRL += ((this.Wheel_RL.rpm * 6) * Time.deltaTime);
         this.Wheel_RL.GetGroundHit(out CorrespondingGroundHit);
-        localWheelPos = this.Wheel_RR.transform.TransformPoint(this.Wheel_RR.center);
-        if (Physics.Raycast(localWheelPos, -this.Wheel_RR.transform.up, out Hit, (this.Wheel_RR.suspensionDistance + this.Wheel_RR.radius)))
+        wheelCenter = this.Wheel_RR.transform.TransformPoint(this.Wheel_RR.center);
+        if (Physics.Raycast(wheelCenter, -this.Wheel_RR.transform.up, out Hit, (this.Wheel_RR.suspensionDistance + this.Wheel_RR.radius)))
         {
             this.RearRightWheelT.transform.position = Hit.point + (this.Wheel_RR.transform.up * this.Wheel_RR.radius);
         }
         else
         {
-            this.RearRightWheelT.transform.position = localWheelPos - (this.Wheel_RR.transform.up * this.Wheel_RR.suspensionDistance);
+            this.RearRightWheelT.transform.position = wheelCenter - (this.Wheel_RR.transform.up * this.Wheel_RR.suspensionDistance);
         }
         this.RearRightWheelT.transform.rotation = this.Wheel_RR.transform.rotation * Quaternion.Euler(this.RotationValueRR, this.Wheel_RR.steerAngle, 0);
         this.RotationValueRR += ((this.Wheel_RR.rpm * 6) * Time.deltaTime);
