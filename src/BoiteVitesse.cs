@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using Boo.Lang.Runtime;
 
 [System.Serializable]
 public class BoiteVitesse : MonoBehaviour
@@ -15,7 +14,7 @@ public class BoiteVitesse : MonoBehaviour
 	{
 		if (this.CarScript != null)
 		{
-			((TextMesh)this.GetComponent(typeof(TextMesh))).text = RuntimeServices.op_Addition(string.Empty, this.CarScript.CurrentGear + 1);
+			((TextMesh)this.GetComponent(typeof(TextMesh))).text = (this.CarScript.CurrentGear + 1).ToString();
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using Boo.Lang.Runtime;
 
 [System.Serializable]
 public class GameManager : MonoBehaviour
@@ -18,10 +17,10 @@ public class GameManager : MonoBehaviour
 	public static int[] levelTimes = new int[4];
 	public static void saveProgress()
 	{
-		for (System.Int32 i = (int)0; i < GameManager.levelStars.Length; i++)
+		for (int i = 0; i < GameManager.levelStars.Length; i++)
 		{
-			PlayerPrefs.SetString(RuntimeServices.op_Addition("levelStars", i), GameManager.levelStars[i]);
-			PlayerPrefs.SetInt(RuntimeServices.op_Addition("levelTimes", i), GameManager.levelTimes[i]);
+			PlayerPrefs.SetString("levelStars" + i, GameManager.levelStars[i]);
+			PlayerPrefs.SetInt("levelTimes" + i, GameManager.levelTimes[i]);
 		}
 		PlayerPrefs.Save();
 	}
