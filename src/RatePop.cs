@@ -6,9 +6,9 @@ using System.Collections;
 public class RatePop : MonoBehaviour
 {
 	private string url;
-	public virtual void rateplease(string u)
+	public virtual void rateplease(string url)
 	{
-		this.url = u;
+		this.url = url;
 		this.transform.GetChild(0).gameObject.SetActive(true);
 	}
 	public virtual void Rate()
