@@ -294,8 +294,9 @@ public class LevelManager : MonoBehaviour
 	public virtual float percent(int val, int refe)
 	{
 		Debug.Log("Temp allouer " + refe + " Temps restant " + val);
-		// Integer division runs before the conversion to float, so the result is always a whole percentage: 7 of
-		// 40 seconds gives 700 / 40 = 17, not 17.5. A refe of zero throws DivideByZeroException.
+		// Integer division runs before the conversion to float, so the result is always a whole
+		// percentage: 7 of 40 seconds gives 700 / 40 = 17, not 17.5. A refe of zero throws
+		// DivideByZeroException.
 		float result = val * 100 / refe;
 		Debug.Log("Soit " + result + " %");
 		return result;
